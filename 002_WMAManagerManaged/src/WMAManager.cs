@@ -25,6 +25,11 @@ namespace WMAManagerManaged
         private const string WM_PICTURE = "WM/Picture";
         private const string WM_TEXT = "WM/Text";
 
+        /// <summary>
+        /// The sub-folder of the temp folder that ReadPictures writes to. The client creates it.
+        /// </summary>
+        public const string PictureFolder = "Helium 11";
+
         #region Private Members
         
         private bool disposed = false;
@@ -291,7 +296,7 @@ namespace WMAManagerManaged
 
         /// <summary>
         /// Writes each picture read by TagLib# to a new GUID-named file in the temp folder's
-        /// "Helium 11" directory. Returns one line per picture as
+        /// PictureFolder directory. Returns one line per picture as
         /// "attrIndex|MIME|byteLength|type|description|path". ReadTagData(true) must first run on
         /// the same file, since picIndex supplies the attribute index.
         /// </summary>
@@ -307,7 +312,7 @@ namespace WMAManagerManaged
             {
                 string pictureDir = System.IO.Path.GetTempPath();
                 // FileStream does not create directories, so this folder must already exist.
-                pictureDir = Path.Combine(pictureDir, "Helium 11");
+                pictureDir = Path.Combine(pictureDir, PictureFolder);
                 Guid pictureGuid = Guid.NewGuid();
 
                 string ex = getExtenstionFromMIME(t.MimeType);
