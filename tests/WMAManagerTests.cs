@@ -68,6 +68,23 @@ namespace Tests
         }
 
         [Fact]
+        public void SetWMAAttr_ReplacesEveryInstanceAndKeepsTheOthers()
+        {
+            fManager.OpenEditorForSave();
+            fManager.SetWMAAttr(new WMAAttribute()
+            {
+                AttributeName = "WM/Genre",
+                AttributeType = WMT_ATTR_DATATYPE.WMT_TYPE_STRING,
+                StringContent = "Jazz"
+            });
+            fManager.CloseEditor();
+
+            Assert.Equal(new[] { "Title=Test Title", "Author=Test Author", "WM/EncodingSettings=Lavf59.27.100",
+                "WM/Year=1999", "WM/Composer=Bach", "WM/TrackNumber=", "IsVBR=", "WM/EncodingTime=", "WM/Genre=Jazz" },
+                ReadStrings());
+        }
+
+        [Fact]
         public void DeleteAllAttributes_LeavesNoInstanceOfTheName()
         {
             fManager.OpenEditorForSave();

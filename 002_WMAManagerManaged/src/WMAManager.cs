@@ -540,13 +540,16 @@ namespace WMAManagerManaged
                 fHeaderInfo3.GetAttributeIndices(WMT_STREAM_NUM_PUBLIC_USER, name, ref numattr, indices, ref numindex);
 
                 ushort deleteIndex = 0;
+                ushort deleteCount = 0;
 
                 for (int i = 0; i < numindex; i++)
                 {
-                    deleteIndex = indices[i];
+                    // Each delete moves the later attributes down, as in DeleteAllAttributes.
+                    deleteIndex = (ushort)(indices[i] - deleteCount);
                     try
                     {
                         this.fHeaderInfo3.DeleteAttribute(WMT_STREAM_NUM_PUBLIC_USER, deleteIndex);
+                        deleteCount++;
                     }
                     catch (Exception ex)
                     {
