@@ -132,6 +132,21 @@ namespace Tests
         }
 
         [Fact]
+        public void WMPicture_LoadFromFile_StandsForTheFile()
+        {
+            IWMPicture picture = new WMPicture();
+            string copy = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".png");
+
+            picture.LoadFromFile(PICTURE);
+            picture.SaveToFile(copy);
+
+            byte[] data = File.ReadAllBytes(PICTURE);
+            Assert.Equal((uint)data.Length, picture.DataSize);
+            Assert.Equal(data, File.ReadAllBytes(copy));
+            File.Delete(copy);
+        }
+
+        [Fact]
         public void AddTXXByParam_IsReadBackAsTXXX()
         {
             fManager.OpenEditorForSave();

@@ -65,7 +65,8 @@ namespace WMAManagerManaged
         [DispId(6)]
         public void LoadFromFile(string aFilename)
         {
-
+            this.Filename = aFilename;
+            this.DataSize = (uint)new FileInfo(aFilename).Length;
         }
 
         [DispId(7)]
