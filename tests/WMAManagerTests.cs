@@ -61,7 +61,7 @@ namespace Tests
             Assert.Equal(WMT_ATTR_DATATYPE.WMT_TYPE_BOOL, fManager.GetAttributeByIndex(8).AttributeType);
             Assert.True(fManager.GetAttributeByIndex(8).BooleanContent);
             Assert.Equal(WMT_ATTR_DATATYPE.WMT_TYPE_QWORD, fManager.GetAttributeByIndex(9).AttributeType);
-            Assert.Equal(0x78ABCDEFu, fManager.GetAttributeByIndex(9).QWordContent);
+            Assert.Equal(0x12345678ABCDEFUL, fManager.GetAttributeByIndex(9).QWordContent);
 
             fManager.Filename = fFilename + ".missing";
             Assert.Equal(0, fManager.ReadTagData(false));

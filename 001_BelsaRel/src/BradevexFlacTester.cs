@@ -40,18 +40,23 @@ namespace BelsaRel
             // WaitForExit without a timeout also waits for the redirected streams to reach end of
             // file, so conlog is complete afterwards.
             p.WaitForExit();
+            p.Close();
         }
 
         private void proc_DataReceived(object sender, DataReceivedEventArgs e)
         {
-            if (e.Data != null)
+            // The two streams raise this on different threads.
+            lock (conlog)
             {
-                string str = e.Data.ToString();
-                // previousLine is shared by both streams, so an identical line arriving on stderr
-                // right after stdout is also dropped.
-                if( str != previousLine)
-                    conlog.Add(str);
-                previousLine = str;
+                if (e.Data != null)
+                {
+                    string str = e.Data.ToString();
+                    // previousLine is shared by both streams, so an identical line arriving on stderr
+                    // right after stdout is also dropped.
+                    if( str != previousLine)
+                        conlog.Add(str);
+                    previousLine = str;
+                }
             }
         }
 
@@ -61,8 +66,8 @@ namespace BelsaRel
             _errorCode = string.Empty;
             string cparams = string.Format("-t \"{0}\"", filename);
             RunWithRedirect(flacPath, cparams);
-            // Throws if the tool printed nothing, because conlog is empty.
-            string lastLine = conlog[conlog.Count - 1].Trim();
+            // A tool that printed nothing fails the test.
+            string lastLine = conlog.Count > 0 ? conlog[conlog.Count - 1].Trim() : string.Empty;
             string plainName = System.IO.Path.GetFileName(filename);
             string matchLine = string.Format("{0}: ok", plainName);
             // Case-insensitive match against "name: ok", e.g. "song.flac: ok" for C:\a\song.flac.

@@ -28,7 +28,7 @@ namespace WMAManagerManaged
         bool BooleanContent { get; set; }
 
         [DispId(6)]
-        uint QWordContent { get; set; }
+        ulong QWordContent { get; set; }
 
         [DispId(7)]
         WMPicture Picture { get; set; }

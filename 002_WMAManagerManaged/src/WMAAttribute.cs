@@ -20,7 +20,7 @@ namespace WMAManagerManaged
         private string fStringContent;
         private uint fIntegerContent;
         private bool fBooleanContent;        
-        private uint fQWordContent;        
+        private ulong fQWordContent;        
         private WMPicture fPicture;
         private WMText fTXXX;
         private WMT_ATTR_DATATYPE fAttributeType;
@@ -63,10 +63,7 @@ namespace WMAManagerManaged
             set { fBooleanContent = value; }
         }
 
-        /// <summary>
-        /// ReadTagData stores the 64-bit value cast to uint, so only the low 32 bits are kept here.
-        /// </summary>
-        public uint QWordContent
+        public ulong QWordContent
         {
             get { return fQWordContent; }
             set { this.fQWordContent = value; }

@@ -160,7 +160,7 @@ namespace WMAManagerManaged
                                 // an empty string.
                                 str = "***** NULL *****";
                             }
-                            else if (254 == System.Convert.ToInt16(value[0]) && 255 == System.Convert.ToInt16(value[1]))
+                            else if (255 == System.Convert.ToInt16(value[0]) && 254 == System.Convert.ToInt16(value[1]))
                             {
                                 // The result starts with the label text, followed by every 2-byte
                                 // unit from offset 0, including the BOM unit.
@@ -175,14 +175,14 @@ namespace WMAManagerManaged
                                     }
                                 }
                             }
-                            else if (255 == System.Convert.ToInt16(value[0]) && 254 == System.Convert.ToInt16(value[1]))
+                            else if (254 == System.Convert.ToInt16(value[0]) && 255 == System.Convert.ToInt16(value[1]))
                             {
                                 str = CPV_UTF16BE;
                                 if (UNICODE_TESTCHARNUM <= valueSize)
                                 {
                                     for (int j = 0; j < value.Length - 2; j += 2)
                                     {
-                                        str += System.Convert.ToString(System.BitConverter.ToChar(value, j));
+                                        str += System.Convert.ToString((char)(value[j] << 8 | value[j + 1]));
                                     }
                                 }
                             }
@@ -211,7 +211,7 @@ namespace WMAManagerManaged
                         case WMT_ATTR_DATATYPE.WMT_TYPE_QWORD:
 
                             var qword = System.BitConverter.ToUInt64(value, 0);
-                            a.QWordContent = (uint)qword;
+                            a.QWordContent = qword;
 
                             break;
 
@@ -460,6 +460,7 @@ namespace WMAManagerManaged
                 pic.bPictureType = aPictureType;
 
                 byte[] imagebyte = (byte[])converter.ConvertTo(img, typeof(byte[]));
+                img.Dispose();
                 pic.dwDataLen = imagebyte.Length;
 
                 pic.pbData = Marshal.AllocCoTaskMem(pic.dwDataLen);
@@ -629,15 +630,15 @@ namespace WMAManagerManaged
         }
 
         /// <summary>
-        /// Deletes every attribute named aAttributeName on all streams (65535), using the editor
-        /// from OpenEditorForSave.
+        /// Deletes every attribute named aAttributeName on stream 0, the file-level attributes,
+        /// using the editor from OpenEditorForSave.
         /// </summary>
         public void DeleteAllAttributes(string aAttributeName)
         {
             //削除対象を検索
             ushort numattr = 0;
             ushort numindex = 0;
-            const ushort WMT_STREAM_NUM_PUBLIC_USER = 65535;
+            const ushort WMT_STREAM_NUM_PUBLIC_USER = 0;
 
             string name = aAttributeName;
 
@@ -711,6 +712,7 @@ namespace WMAManagerManaged
             pic.bPictureType = (byte)aPicture.PictureType;
 
             var imagebyte = (byte[])converter.ConvertTo(img, typeof(byte[]));
+            img.Dispose();
             pic.dwDataLen = imagebyte.Length;
 
             pic.pbData = Marshal.AllocCoTaskMem(pic.dwDataLen);

@@ -53,8 +53,8 @@ namespace WMFSDKWrapper
     }
 
     /// <summary>
-    /// Stream 0 and 65535 give the same list. An index is an attribute's place in that list, so a
-    /// delete moves the later ones down.
+    /// Stream 0 and 65535 give the same list, but DeleteAttribute takes stream 0 only. An index is
+    /// an attribute's place in that list, so a delete moves the later ones down.
     /// </summary>
     public interface IWMHeaderInfo3
     {
@@ -259,10 +259,13 @@ namespace WMFSDKWrapper
         }
 
         /// <summary>
-        /// An index out of range throws.
+        /// A stream other than 0, as the SDK's all-streams number 65535, or an index out of range
+        /// throws.
         /// </summary>
         public void DeleteAttribute(ushort wStreamNum, ushort wIndex)
         {
+            if (wStreamNum != 0)
+                throw new ArgumentException("No attributes to delete on stream " + wStreamNum);
             fAttributes.RemoveAt(wIndex);
         }
 
