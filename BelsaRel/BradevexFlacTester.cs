@@ -50,7 +50,7 @@ namespace BelsaRel
             {
                 if (e.Data != null)
                 {
-                    string str = e.Data.ToString();
+                    string str = e.Data;
                     // previousLine is shared by both streams, so an identical line arriving on stderr
                     // right after stdout is also dropped.
                     if( str != previousLine)
@@ -72,7 +72,7 @@ namespace BelsaRel
             string matchLine = string.Format("{0}: ok", plainName);
             // Case-insensitive match against "name: ok", e.g. "song.flac: ok" for C:\a\song.flac.
             int status = String.Compare(lastLine, matchLine, true);
-            if (status != 0 ) /// the test failed
+            if (status != 0 ) // the test failed
             {
                 int lineIndex = 0;
                 foreach (string line in conlog)
@@ -82,24 +82,24 @@ namespace BelsaRel
                     {
                         string errMsgLine = "*** got error code";
                         string stateMsgLine = "state = ";
-                        string tLine=line.ToLower();
-                        if (tLine.Contains(errMsgLine))
+                        string lowerLine=line.ToLower();
+                        if (lowerLine.Contains(errMsgLine))
                         {
-                            int errorStart = tLine.IndexOf(errMsgLine) + errMsgLine.Length;
-                            string work1 = line.Substring(errorStart);
-                            errorStart = work1.IndexOf(":");
+                            int errorStart = lowerLine.IndexOf(errMsgLine) + errMsgLine.Length;
+                            string afterMarker = line.Substring(errorStart);
+                            errorStart = afterMarker.IndexOf(":");
                             // The error code is the text after the first colon that follows the
                             // marker; with no colon, IndexOf gives -1 and the whole remainder is
                             // kept.
-                            string work2 = work1.Substring(errorStart + 1);
-                            _errorCode = work2.Trim();
+                            string afterColon = afterMarker.Substring(errorStart + 1);
+                            _errorCode = afterColon.Trim();
                         }
-                        else if (tLine.Contains(stateMsgLine))
+                        else if (lowerLine.Contains(stateMsgLine))
                         {
-                            int errorStart = tLine.IndexOf(stateMsgLine) + stateMsgLine.Length;
+                            int stateStart = lowerLine.IndexOf(stateMsgLine) + stateMsgLine.Length;
                             // The state code is taken from the lowercased line, unlike the error
                             // code.
-                            _stateCode = tLine.Substring(errorStart).Trim();
+                            _stateCode = lowerLine.Substring(stateStart).Trim();
                         }
                     }
                     lineIndex++;
