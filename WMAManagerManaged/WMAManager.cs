@@ -49,7 +49,7 @@ namespace WMAManagerManaged
         /// Maps a picture MIME type to a temp-file extension, ignoring case. Unknown types give an
         /// empty string, so the file gets no extension. A null mime throws.
         /// </summary>
-        private string getExtenstionFromMIME(string mime)
+        private string getExtensionFromMIME(string mime)
         {
 
             if (mime.Equals("image/jpeg", StringComparison.CurrentCultureIgnoreCase))
@@ -88,7 +88,6 @@ namespace WMAManagerManaged
             const uint STR_TESTCHARNUM = 2;
             ushort nAttrCount = 0;
             var bSuccess = true;
-            var bImageTag = false;
             const string CPV_UTF16LE = "UTF-16LE BOM";
             const string CPV_UTF16BE = "UTF-16BE BOM";
 
@@ -146,8 +145,7 @@ namespace WMAManagerManaged
                         // Reads the first 4 bytes; a value shorter than that would throw.
                         case WMT_ATTR_DATATYPE.WMT_TYPE_DWORD:
                             //特別な処理はない
-                            var n = System.BitConverter.ToUInt32(value, 0);
-                            a.IntegerContent = n;
+                            a.IntegerContent = System.BitConverter.ToUInt32(value, 0);
                             break;
                         case WMT_ATTR_DATATYPE.WMT_TYPE_STRING:
                             /*
@@ -160,7 +158,7 @@ namespace WMAManagerManaged
                                 // an empty string.
                                 str = "***** NULL *****";
                             }
-                            else if (255 == System.Convert.ToInt16(value[0]) && 254 == System.Convert.ToInt16(value[1]))
+                            else if (255 == value[0] && 254 == value[1])
                             {
                                 // The result starts with the label text, followed by every 2-byte
                                 // unit from offset 0, including the BOM unit.
@@ -171,18 +169,18 @@ namespace WMAManagerManaged
                                     // For example, 8 bytes give the units at 0, 2 and 4.
                                     for (int j = 0; j < value.Length - 2; j += 2)
                                     {
-                                        str += System.Convert.ToString(System.BitConverter.ToChar(value, j));
+                                        str += System.BitConverter.ToChar(value, j);
                                     }
                                 }
                             }
-                            else if (254 == System.Convert.ToInt16(value[0]) && 255 == System.Convert.ToInt16(value[1]))
+                            else if (254 == value[0] && 255 == value[1])
                             {
                                 str = CPV_UTF16BE;
                                 if (UNICODE_TESTCHARNUM <= valueSize)
                                 {
                                     for (int j = 0; j < value.Length - 2; j += 2)
                                     {
-                                        str += System.Convert.ToString((char)(value[j] << 8 | value[j + 1]));
+                                        str += (char)(value[j] << 8 | value[j + 1]);
                                     }
                                 }
                             }
@@ -193,7 +191,7 @@ namespace WMAManagerManaged
                                 {
                                     for (int j = 0; j < value.Length - 2; j += 2)
                                     {
-                                        str += System.Convert.ToString(System.BitConverter.ToChar(value, j));
+                                        str += System.BitConverter.ToChar(value, j);
                                     }
                                 }
                             }
@@ -201,17 +199,12 @@ namespace WMAManagerManaged
                             break;
                         case WMT_ATTR_DATATYPE.WMT_TYPE_BOOL:
                             //特別な処理はない
-                            bool aBool = System.BitConverter.ToBoolean(value, 0);
-                            if (aBool == true)
-                                a.BooleanContent = true;
-                            else
-                                a.BooleanContent = false;
+                            a.BooleanContent = System.BitConverter.ToBoolean(value, 0);
 
                             break;
                         case WMT_ATTR_DATATYPE.WMT_TYPE_QWORD:
 
-                            var qword = System.BitConverter.ToUInt64(value, 0);
-                            a.QWordContent = qword;
+                            a.QWordContent = System.BitConverter.ToUInt64(value, 0);
 
                             break;
 
@@ -224,8 +217,6 @@ namespace WMAManagerManaged
                                 // recorded, for ReadPictures.
                                 if (a.AttributeName == (WM_PICTURE + "\0"))
                                 {
-                                    bImageTag = true;
-
                                     picIndex.Add(i);
 
                                     a.Picture = new WMPicture();
@@ -235,15 +226,15 @@ namespace WMAManagerManaged
 
                                     using (var memStream = new MemoryStream(value))
                                     {
-                                        using (BinaryReader _BinaryReader = new BinaryReader(memStream))
+                                        using (BinaryReader binaryReader = new BinaryReader(memStream))
                                         {
                                             a.TXXX = new WMText();
 
                                             // The first 8 bytes of a WM/Text value are skipped.
                                             // The description and the text follow as
                                             // null-terminated UTF-16 strings.
-                                            _BinaryReader.ReadUInt32();
-                                            _BinaryReader.ReadUInt32();
+                                            binaryReader.ReadUInt32();
+                                            binaryReader.ReadUInt32();
 
                                             int textOffset = (int)memStream.Position;
 
@@ -254,7 +245,7 @@ namespace WMAManagerManaged
 
                                             a.TXXX.Text = readUnicodeString(value, ref textOffset);
 
-                                            _BinaryReader.Close();
+                                            binaryReader.Close();
                                         }
 
                                         memStream.Close();
@@ -308,16 +299,16 @@ namespace WMAManagerManaged
 
             var picCount = 0;
 
-            foreach (TagLib.IPicture t in file.Tag.Pictures)
+            foreach (TagLib.IPicture picture in file.Tag.Pictures)
             {
                 string pictureDir = System.IO.Path.GetTempPath();
                 // FileStream does not create directories, so this folder must already exist.
                 pictureDir = Path.Combine(pictureDir, PictureFolder);
                 Guid pictureGuid = Guid.NewGuid();
 
-                string ex = getExtenstionFromMIME(t.MimeType);
+                string extension = getExtensionFromMIME(picture.MimeType);
 
-                string pictureFilename = String.Format("{0}{1}", pictureGuid, ex);
+                string pictureFilename = String.Format("{0}{1}", pictureGuid, extension);
 
                 string fullpath = Path.Combine(pictureDir, pictureFilename);
 
@@ -333,7 +324,7 @@ namespace WMAManagerManaged
                 // attributes. If fewer indices were recorded than there are pictures, this throws.
                 int picIndexValue = picIndex[picCount];
 
-                sb.AppendLine(String.Format("{0}|{1}|{2}|{3}|{4}|{5}", picIndexValue, t.MimeType, t.Data.Data.Length, (int)t.Type, t.Description, fullpath));
+                sb.AppendLine(String.Format("{0}|{1}|{2}|{3}|{4}|{5}", picIndexValue, picture.MimeType, picture.Data.Data.Length, (int)picture.Type, picture.Description, fullpath));
                 picCount++;
             }
 
@@ -375,12 +366,12 @@ namespace WMAManagerManaged
                 ushort AttrCount = 0;
                 // Starts at 65535 so the first pass always runs. Passes repeat until the count no
                 // longer changes between passes.
-                ushort CAttrCountex = 65535;
+                ushort previousAttrCount = 65535;
 
-                while (CAttrCountex != AttrCount)
+                while (previousAttrCount != AttrCount)
                 {
                     hi3.GetAttributeCountEx(WMT_STREAM_NUM_PUBLIC_USER, out AttrCount);
-                    if (CAttrCountex != AttrCount)
+                    if (previousAttrCount != AttrCount)
                     {
                         ushort i = 0;
                         while (i < AttrCount)
@@ -389,7 +380,7 @@ namespace WMAManagerManaged
                             {
                                 // On success i stays put, because the next attribute shifts down
                                 // into index i. Only a failed delete steps past an attribute.
-                                hi3.DeleteAttribute(0, i);
+                                hi3.DeleteAttribute(WMT_STREAM_NUM_PUBLIC_USER, i);
                             }
                             catch (Exception ex)
                             {
@@ -397,7 +388,7 @@ namespace WMAManagerManaged
                                 i++;
                             }
                         }
-                        CAttrCountex = AttrCount;
+                        previousAttrCount = AttrCount;
                     }
                 }
 
@@ -438,10 +429,6 @@ namespace WMAManagerManaged
                 WMT_ATTR_DATATYPE AttribType = WMT_ATTR_DATATYPE.WMT_TYPE_BINARY;
                 ushort AttribLength = 0;
 
-                string mime = aMIME;
-
-                string desc = aDescription;
-
                 //アタッチするファイルの読み込み
                 var img = System.Drawing.Image.FromFile(aPictureFile);
 
@@ -451,8 +438,8 @@ namespace WMAManagerManaged
                 WMFSDKWrapper.WMPicture pic;
                 pic = new WMFSDKWrapper.WMPicture();
 
-                var MIMEbuf = Marshal.StringToCoTaskMemUni(mime);
-                var Descriptionbuf = Marshal.StringToCoTaskMemUni(desc);
+                var MIMEbuf = Marshal.StringToCoTaskMemUni(aMIME);
+                var Descriptionbuf = Marshal.StringToCoTaskMemUni(aDescription);
 
                 pic.pwszMIMEType = MIMEbuf;
                 pic.pwszDescription = Descriptionbuf;
@@ -469,7 +456,7 @@ namespace WMAManagerManaged
 
                 // The attribute value is the WMPicture structure itself. Its pointer fields refer
                 // to the CoTaskMem blocks above.
-                var buf = (IntPtr)Marshal.AllocCoTaskMem(Marshal.SizeOf(pic));
+                var buf = Marshal.AllocCoTaskMem(Marshal.SizeOf(pic));
 
                 // false because buf is freshly allocated and holds no earlier structure whose
                 // contents would need freeing.
@@ -566,13 +553,13 @@ namespace WMAManagerManaged
                 switch (aAttribute.AttributeType)
                 {
                     case WMT_ATTR_DATATYPE.WMT_TYPE_STRING:
-                        string m_sVal = aAttribute.StringContent;
-                        if (m_sVal != null)
+                        string stringValue = aAttribute.StringContent;
+                        if (stringValue != null)
                         {
-                            ptr = Marshal.StringToCoTaskMemUni(m_sVal);
+                            ptr = Marshal.StringToCoTaskMemUni(stringValue);
                             // Byte size including the null terminator. For example, "Rock" gives 4
                             // * 2 + 2 = 10.
-                            valueSize = (uint)(m_sVal.Length * 2 + 2);
+                            valueSize = (uint)(stringValue.Length * 2 + 2);
                         }
                         break;
                     default:
@@ -640,11 +627,9 @@ namespace WMAManagerManaged
             ushort numindex = 0;
             const ushort WMT_STREAM_NUM_PUBLIC_USER = 0;
 
-            string name = aAttributeName;
-
-            fHeaderInfo3.GetAttributeIndices(WMT_STREAM_NUM_PUBLIC_USER, name, ref numattr, null, ref numindex);
+            fHeaderInfo3.GetAttributeIndices(WMT_STREAM_NUM_PUBLIC_USER, aAttributeName, ref numattr, null, ref numindex);
             ushort[] indices = new ushort[numindex];
-            fHeaderInfo3.GetAttributeIndices(WMT_STREAM_NUM_PUBLIC_USER, name, ref numattr, indices, ref numindex);
+            fHeaderInfo3.GetAttributeIndices(WMT_STREAM_NUM_PUBLIC_USER, aAttributeName, ref numattr, indices, ref numindex);
 
             //deleteIndexをマイナスしながら削除しないとインデックスが合わず
             //削除不可能な場合がある。
@@ -719,7 +704,7 @@ namespace WMAManagerManaged
 
             Marshal.Copy(imagebyte, 0, pic.pbData, pic.dwDataLen);
 
-            var buf = (IntPtr)Marshal.AllocCoTaskMem(Marshal.SizeOf(pic));
+            var buf = Marshal.AllocCoTaskMem(Marshal.SizeOf(pic));
 
             Marshal.StructureToPtr(pic, buf, false);
             try
@@ -765,7 +750,7 @@ namespace WMAManagerManaged
 
             // As with pictures, the value passed is the WMText structure, whose fields point at
             // the two strings.
-            var buf = (IntPtr)Marshal.AllocCoTaskMem(Marshal.SizeOf(txxx));
+            var buf = Marshal.AllocCoTaskMem(Marshal.SizeOf(txxx));
 
             Marshal.StructureToPtr(txxx, buf, false);
 
